@@ -676,14 +676,7 @@ using System.Collections.Generic;
                 else if (conDevType == deviceType.ePadInk)
                     ePadInk1.CloseConnection();
                 else if (conDevType == deviceType.ePadVision)
-                {
-                    if (_epadVis != null)
-                    {
-                        _epadVis.Close();
-                        _epadVis.ReleaseMe();
-                        _epadVis = null;
-                    }
-                }
+                    CloseVisionConnection();
             }
             catch (Exception ex)
             {
@@ -877,8 +870,9 @@ using System.Collections.Generic;
                 if (status == 1)
                 {
                     conDevType = deviceType.ePadInk;
-                    // A handler is added on each successful open, so repeated StartSign calls make
-                    // the same pad data arrive more than once.
+                    // The handler is removed before it is added, so repeated StartSign calls keep
+                    // one handler and each sample arrives once.
+                    ePadInk1.FirePadData -= new AxEpadInkLib._DEpadInkEvents_FirePadDataEventHandler(ePadInk1_FirePadData);
                     ePadInk1.FirePadData +=new AxEpadInkLib._DEpadInkEvents_FirePadDataEventHandler(ePadInk1_FirePadData);
                     _padName = strClassDescription;
                     WriteConnectedDeviceInfo("{98c174d3-6d2a-4509-96dbd5b34fa7a561}");
@@ -941,6 +935,7 @@ using System.Collections.Generic;
                         {
                             conDevType = deviceType.ePad;
                             WriteDebugLog("Before setting the PadData event handler");
+                            ePad1.PadData -= new AxGIIEPADLib._DGIIEPadEvents_PadDataEventHandler(this.ePad1_PadData);
                             ePad1.PadData += new AxGIIEPADLib._DGIIEPadEvents_PadDataEventHandler(this.ePad1_PadData);
                             WriteDebugLog("After setting the PadData event handler");
                             _padName = strDescription;

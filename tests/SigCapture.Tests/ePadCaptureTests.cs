@@ -106,7 +106,8 @@ namespace ixsaLia.SigCapture.Tests
                 ePad.CloseConnection();
                 ePad.ClearSign();
                 Assert.True(ePad.StartSign());
-                Pump(500);
+                Until(() => ePad.lstPoints.Count >= 12);
+                Pump(300);
                 Assert.Equal(12, ePad.lstPoints.Count);
             }
         }

@@ -196,6 +196,8 @@ using System.Collections.Generic;
                 }
                 else
                     g_fFirstTouch = true;
+                p.Dispose();
+                g.Dispose();
 
                 // Updated for pen-up events too, so the last pen-up position is what the next
                 // segment starts from.
@@ -294,6 +296,8 @@ using System.Collections.Generic;
                 }
                 else
                     g_fFirstTouch = true;
+                p.Dispose();
+                g.Dispose();
 
                 g_lastX = x;
                 g_lastY = y;
@@ -382,6 +386,8 @@ using System.Collections.Generic;
                 }
                 else
                     g_fFirstTouch = true;
+                p.Dispose();
+                g.Dispose();
 
                 g_lastX = x;
                 g_lastY = y;
@@ -492,6 +498,7 @@ using System.Collections.Generic;
                             epadVis = null;
                             return true;
                         }
+                        epadVis.ReleaseMe();
                     }
                 }
                 catch (Exception)
@@ -695,7 +702,8 @@ using System.Collections.Generic;
                 // bring the old ink back.
                 lstPoints.Clear();
                 _isSignature = false;
-                this.CreateGraphics().Clear(this.BackColor);
+                using (Graphics g = this.CreateGraphics())
+                    g.Clear(this.BackColor);
                 if (_signaturewindowOption == 0)
                 {
                     // No background image
@@ -714,15 +722,19 @@ using System.Collections.Generic;
                     // User supplied background image
                     if (!_backgroundImagePath.Trim().Equals("")) {
                         // Image.FromFile reads the file on each clear, and a missing or bad file
-                        // throws into the catch below.
+                        // throws into the catch below. The image it replaces is disposed.
+                        Image oldImage = this.BackgroundImage;
                         this.BackgroundImage = Image.FromFile(_backgroundImagePath);
+                        if (oldImage != null)
+                            oldImage.Dispose();
                         this.BackgroundImageLayout = ImageLayout.Stretch;
                     }
                 }
 
                 if (ctrlToDraw != null)
                 {
-                    ctrlToDraw.CreateGraphics().Clear(this.BackColor);
+                    using (Graphics g = ctrlToDraw.CreateGraphics())
+                        g.Clear(this.BackColor);
                 }
 
                 // Also clears ink shown on the pad's own screen where the device has one.
@@ -759,14 +771,16 @@ using System.Collections.Generic;
                 {
                     g.DrawImage(resCapture.SigCaptureBackground, 0, 0, this.Width, this.Height);
                 } 
-                else if (_signaturewindowOption == 2)
+                else if (_signaturewindowOption != 0)
                 {
                     if (_backgroundImagePath != null)
                     {
                         if (!_backgroundImagePath.Trim().Equals(""))
                         {
-                            // The image is loaded from disk on every repaint.
-                            g.DrawImage(Image.FromFile(_backgroundImagePath), 0, 0, this.Width, this.Height);
+                            // The image is loaded from disk on every repaint, and disposed once
+                            // drawn.
+                            using (Image image = Image.FromFile(_backgroundImagePath))
+                                g.DrawImage(image, 0, 0, this.Width, this.Height);
                         }
                     }
                 }
@@ -803,6 +817,7 @@ using System.Collections.Generic;
                     }
                     else
                         g_fFirstTouch = true;
+                    p.Dispose();
 
                     g_lastX = x;
                     g_lastY = y;
@@ -846,7 +861,9 @@ using System.Collections.Generic;
                 {
                     // A missing value gives an empty string, and StartSign then goes straight to
                     // searching the providers.
-                    return rkey.GetValue("LastConnectedePadClassID", string.Empty).ToString();
+                    string lastClassID = rkey.GetValue("LastConnectedePadClassID", string.Empty).ToString();
+                    rkey.Close();
+                    return lastClassID;
                 }
 
                 return string.Empty;
@@ -978,8 +995,9 @@ using System.Collections.Generic;
             {
                 WriteDebugLog("In OpenConnePadVision");
                 // Releases a vision device that is already open before creating a new instance, so
-                // the device is not held twice.
-                if (conDevType == deviceType.ePadVision)
+                // the device is not held twice. StartSign has already reset conDevType, so the open
+                // instance is found through _epadVis, which is null whenever no device is open.
+                if (_epadVis != null)
                 {
                     ClearSign();
                     _epadVis.Close();
@@ -1012,6 +1030,9 @@ using System.Collections.Generic;
                         }
                         catch (Interlink.ePad.ePadCore.ePadException)
                         {
+                            _epadVis.Close();
+                            _epadVis.ReleaseMe();
+                            _epadVis = null;
                             return false;
                         }
                         //---------------------------
@@ -1063,6 +1084,8 @@ using System.Collections.Generic;
 
                         return true;
                     }
+                    _epadVis.ReleaseMe();
+                    _epadVis = null;
                 }
                 return false;
             }

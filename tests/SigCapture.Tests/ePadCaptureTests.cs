@@ -46,6 +46,9 @@ namespace ixsaLia.SigCapture.Tests
             }
         }
 
+        /// <summary>
+        /// A second StartSign on the open pad still records each sample once.
+        /// </summary>
         [Theory]
         [InlineData(ePadInk, "ePad-ink")]
         [InlineData(Vision, "ePad-vision@400")]
@@ -56,8 +59,11 @@ namespace ixsaLia.SigCapture.Tests
             {
                 Pads(new[] { pad }, Stroke(11, 300));
                 Assert.True(ePad.StartSign());
+                Assert.True(ePad.StartSign());
                 Assert.Equal(extraPadInfo, ePad._extraPadInfo);
-                Until(() => ePad.lstPoints.Count == 12);
+                Until(() => ePad.lstPoints.Count >= 12);
+                Pump(300);
+                Assert.Equal(12, ePad.lstPoints.Count);
                 Assert.True(ePad._isSignature);
                 ePad.CloseConnection();
             }

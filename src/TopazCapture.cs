@@ -511,9 +511,9 @@ namespace ixsaLia.SigCapture
                 lstPoints.Clear();
                 _isSignature = false;
 
-                // Graphics from CreateGraphics is not disposed here; the clear is immediate and is
-                // not kept once the control repaints.
-                this.CreateGraphics().Clear(this.BackColor);
+                // The clear is immediate and is not kept once the control repaints.
+                using (Graphics g = this.CreateGraphics())
+                    g.Clear(this.BackColor);
 
                 if (_signaturewindowOption == 0)
                 {
@@ -532,8 +532,12 @@ namespace ixsaLia.SigCapture
                     {
                         // Image.FromFile keeps the file open for the image's lifetime and throws
                         // if the file is missing or not an image; that exception is caught below,
-                        // so the pad is not cleared in that case.
+                        // so the pad is not cleared in that case. The image it replaces is
+                        // disposed.
+                        Image oldImage = this.BackgroundImage;
                         this.BackgroundImage = Image.FromFile(_backgroundImagePath);
+                        if (oldImage != null)
+                            oldImage.Dispose();
                         this.BackgroundImageLayout = ImageLayout.Stretch;
                     }
                 }
@@ -671,21 +675,28 @@ namespace ixsaLia.SigCapture
                         if (_enableSmoothing)
                             SigPlus.SetAntiAliasEnable(1);
 
-                        // The name and serial always come from the pen display fields; for a plain
-                        // Topaz pad these are empty, so a successful StartSign replaces the values
-                        // from CheckForTopazDevice with empty strings.
-                        _padName = _tabletDisplayName;
+                        // A pen display gives its own name and serial; a Topaz pad gives its model
+                        // and the SHA-1 hex of "model-serial", as CheckForTopazDevice does.
+                        if (_useTabletDisplay)
+                            _padName = _tabletDisplayName;
+                        else
+                            _padName = "Topaz " + SigPlus.TabletModelNumber().ToString();
 
                         if (log.IsDebugEnabled) log.Debug("StartSign :: PADNAME = " + _padName);
 
                         String value = SigPlus.TabletModelNumber().ToString() + "-" + SigPlus.TabletSerialNumber().ToString();
                        
-                        _padSerialNumber = _tabletDisplaySerialNumber;
+                        if (_useTabletDisplay)
+                            _padSerialNumber = _tabletDisplaySerialNumber;
+                        else
+                            _padSerialNumber = CalculateSHA1Hash(value);
 
                         if (log.IsDebugEnabled) log.Debug("StartSign :: _padSerialNumber = " + _padSerialNumber);
 
                         // m_pen is assigned but nothing shown draws with it; the ink on the pad is
                         // set through ForeColor and DisplayPenWidth.
+                        if (m_pen != null)
+                            m_pen.Dispose();
                         m_pen = new Pen(_inkColor, _inkThickness);
                         SigPlus.ForeColor = _inkColor;
                         // Set the width of the pen strokes
@@ -929,12 +940,13 @@ namespace ixsaLia.SigCapture
                 {
                     g.DrawImage(resCapture.SigCaptureBackground, 0, 0, this.Width, this.Height);
                 }
-                else if (_signaturewindowOption == 2)
+                else if (_signaturewindowOption != 0)
                 {
-                    // A new Image is loaded from disk on every paint and is not disposed; an empty
-                    // path leaves just the cleared back colour.
+                    // A new Image is loaded from disk on every paint and disposed once drawn; an
+                    // empty path leaves just the cleared back colour.
                     if (!_backgroundImagePath.Trim().Equals(""))
-                        g.DrawImage(Image.FromFile(_backgroundImagePath), 0, 0, this.Width, this.Height);
+                        using (Image image = Image.FromFile(_backgroundImagePath))
+                            g.DrawImage(image, 0, 0, this.Width, this.Height);
                 }
 
             }
@@ -965,6 +977,7 @@ namespace ixsaLia.SigCapture
                 }
                 else
                 {
+                    rKey.Close();
                     // The verbatim string keeps the doubled backslashes, so the key path contains
                     // them as written; the first lookup uses the same form, and the second is
                     // reached only if that one found a key.
@@ -974,6 +987,7 @@ namespace ixsaLia.SigCapture
                     if (regKey != null)
                     {
                         object val = regKey.GetValue(null);
+                        regKey.Close();
 
                         if (val != null)
                         {
@@ -1000,12 +1014,14 @@ namespace ixsaLia.SigCapture
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            // Only the designer container is disposed here; SigPlus is a child control and is
-            // disposed with the control's Controls collection by base.Dispose.
+            // The designer container and m_pen are disposed here; SigPlus is a child control and
+            // is disposed with the control's Controls collection by base.Dispose.
             if (disposing && (components != null))
             {
                 components.Dispose();
             }
+            if (disposing && m_pen != null)
+                m_pen.Dispose();
             base.Dispose(disposing);
         }
 

@@ -70,6 +70,10 @@ namespace ixsaLia.SigCapture.Tests
                 topaz._padName = "";
                 Assert.True(topaz.IsPadConnected());
                 Assert.Equal(new[] { "Topaz 11", hash, "410032" }, new[] { topaz._padName, topaz._padSerialNumber, topaz._padOrigSerialNumber });
+                topaz._padName = "";
+                Assert.True(topaz.StartSign(false));
+                Assert.Equal(new[] { "Topaz 11", hash }, new[] { topaz._padName, topaz._padSerialNumber });
+                topaz.CloseConnection();
 
                 Pads();
                 Assert.False(topaz.CheckForTopazDevice());

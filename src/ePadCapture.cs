@@ -212,8 +212,8 @@ using System.Collections.Generic;
                 // where the pen lifted.
                 if (pressure == 0)
                 {
-                    newData.abs_x = Convert.ToInt32(g_lastOrgX);
-                    newData.abs_y = Convert.ToInt32(g_lastOrgY);
+                    newData.abs_x = g_lastOrgX;
+                    newData.abs_y = g_lastOrgY;
                     newData.fTouch = false;
                 }
                 else
@@ -898,8 +898,8 @@ using System.Collections.Generic;
                     // Ink region of 320 by 240 starting at 0,0.
                     ePadInk1.connSetInkRegion(0, 0, 320, 240);
                     ePadInk1.connSetInkOptions(1, 0);
-                    ePadInk1.connSetBacklight((short)1, 0, 1);
-                    ePadInk1.connSetMapInkingRegionOnly((short)0);
+                    ePadInk1.connSetBacklight(1, 0, 1);
+                    ePadInk1.connSetMapInkingRegionOnly(0);
                     g_xMin = ePadInk1.connGetDataRangeMinX();
                     g_xMax = ePadInk1.connGetDataRangeMaxX();
                     g_yMin = ePadInk1.connGetDataRangeMinY();

@@ -981,7 +981,7 @@ namespace ixsaLia.SigCapture
                     // The verbatim string keeps the doubled backslashes, so the key path contains
                     // them as written; the first lookup uses the same form, and the second is
                     // reached only if that one found a key.
-                    String strSubKey2 = @"SOFTWARE\\Classes\\CLSID\\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32"; ;
+                    String strSubKey2 = @"SOFTWARE\\Classes\\CLSID\\{69A40DA3-4D42-11D0-86B0-0000C025864A}\InprocServer32";
                     RegistryKey regKey = Registry.LocalMachine.OpenSubKey(strSubKey2, false);
 
                     if (regKey != null)

@@ -97,11 +97,11 @@ using System.Collections.Generic;
 
         //Global variables used to modify the points according to given Lcd width, length
         private bool		g_fFirstTouch	= false; //First time touch status
+        private bool		g_lastFTouch	= false; //Last touch status
         /// <summary>
         /// Last scaled point, used as the start of the next line segment; 0,0 is also read as "no
         /// previous point".
         /// </summary>
-        private bool		g_lastFTouch	= false; //Last touch status
         private long        g_lastX			= 0; //Last x-axis position
         private long        g_lastY			= 0; //Last y-axis position
         /// <summary>

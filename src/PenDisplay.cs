@@ -29,36 +29,41 @@ namespace SigUtil
         /// <returns>true - if a pen display was found.</returns>
         public bool IsPenDisplayConnected()
         {
-            RegistryKey displays = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\DISPLAY", false);
-            if (displays == null)
-                return false;
-
-            int monitorNumber = 0;
-            foreach (string hardwareID in displays.GetSubKeyNames())
+            using (RegistryKey displays = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\DISPLAY", false))
             {
-                RegistryKey hardware = displays.OpenSubKey(hardwareID, false);
-                foreach (string instance in hardware.GetSubKeyNames())
-                {
-                    RegistryKey parameters = hardware.OpenSubKey(instance + @"\Device Parameters", false);
-                    byte[] edid = (parameters == null) ? null : parameters.GetValue("EDID") as byte[];
-                    if (edid == null)
-                        continue;
+                if (displays == null)
+                    return false;
 
-                    if (EdidText(edid, 0xFC).Contains("GemView"))
+                int monitorNumber = 0;
+                foreach (string hardwareID in displays.GetSubKeyNames())
+                {
+                    using (RegistryKey hardware = displays.OpenSubKey(hardwareID, false))
                     {
-                        // Bytes 8-9 hold three 5-bit letters, 1 standing for 'A'.
-                        int id = (edid[8] << 8) | edid[9];
-                        GemViewManufacturerName = new string(new char[] { (char)('@' + ((id >> 10) & 0x1F)), (char)('@' + ((id >> 5) & 0x1F)), (char)('@' + (id & 0x1F)) });
-                        GemViewUniqueID = EdidText(edid, 0xFF);
-                        GemViewMonitorNumber = monitorNumber;
-                        if (monitorNumber < Screen.AllScreens.Length)
+                        foreach (string instance in hardware.GetSubKeyNames())
                         {
-                            GemViewDisplayBounds = Screen.AllScreens[monitorNumber].Bounds;
-                            GemViewDisplayWorkingArea = Screen.AllScreens[monitorNumber].WorkingArea;
+                            byte[] edid;
+                            using (RegistryKey parameters = hardware.OpenSubKey(instance + @"\Device Parameters", false))
+                                edid = (parameters == null) ? null : parameters.GetValue("EDID") as byte[];
+                            if (edid == null)
+                                continue;
+
+                            if (EdidText(edid, 0xFC).Contains("GemView"))
+                            {
+                                // Bytes 8-9 hold three 5-bit letters, 1 standing for 'A'.
+                                int id = (edid[8] << 8) | edid[9];
+                                GemViewManufacturerName = new string(new char[] { (char)('@' + ((id >> 10) & 0x1F)), (char)('@' + ((id >> 5) & 0x1F)), (char)('@' + (id & 0x1F)) });
+                                GemViewUniqueID = EdidText(edid, 0xFF);
+                                GemViewMonitorNumber = monitorNumber;
+                                if (monitorNumber < Screen.AllScreens.Length)
+                                {
+                                    GemViewDisplayBounds = Screen.AllScreens[monitorNumber].Bounds;
+                                    GemViewDisplayWorkingArea = Screen.AllScreens[monitorNumber].WorkingArea;
+                                }
+                                return true;
+                            }
+                            monitorNumber++;
                         }
-                        return true;
                     }
-                    monitorNumber++;
                 }
             }
             return false;

@@ -1,7 +1,6 @@
 // Stand-in for the ePad-ink ActiveX control (AxEpadInkLib.AxEpadInk). Mono cannot host ActiveX,
 // so it is a plain Control; its pad (the epad line described ePad-ink) and pen samples come from
 // the pads file.
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SigCapture.Stubs;
@@ -23,7 +22,8 @@ namespace AxEpadInkLib
     }
 
     /// <summary>
-    /// The ePad-ink pad: replays the pen samples as FirePadData and holds them as its ink.
+    /// The ePad-ink pad: replays the pen samples as FirePadData. It has no screen, so the ink and
+    /// screen settings have nothing to act on.
     /// </summary>
     public class AxEpadInk : Control, ISupportInitialize
     {
@@ -32,11 +32,6 @@ namespace AxEpadInkLib
 
         private string[] pad;
         private readonly Replay replay = new Replay();
-        private readonly List<PenSample> ink = new List<PenSample>();
-        private int[] inkRegion;
-        private int[] inkOptions;
-        private int[] backlight;
-        private int mapInkingRegionOnly;
 
         public event _DEpadInkEvents_FirePadDataEventHandler FirePadData;
 
@@ -60,7 +55,6 @@ namespace AxEpadInkLib
                 return 0;
             replay.Start(delegate (PenSample s)
             {
-                ink.Add(s);
                 if (FirePadData != null)
                     FirePadData(this, new _DEpadInkEvents_FirePadDataEvent { abs_x = s.X, abs_y = s.Y, abs_z = s.Pressure, fTouch = (short)((s.Pressure != 0) ? 1 : 0), dwTimestamp = s.TimeStamp });
             });
@@ -79,7 +73,6 @@ namespace AxEpadInkLib
 
         public void connClearInk()
         {
-            ink.Clear();
         }
 
         public int connMapToLcdX(int x)
@@ -94,22 +87,18 @@ namespace AxEpadInkLib
 
         public void connSetInkRegion(int left, int top, int right, int bottom)
         {
-            inkRegion = new int[] { left, top, right, bottom };
         }
 
         public void connSetInkOptions(int options, int timeout)
         {
-            inkOptions = new int[] { options, timeout };
         }
 
         public void connSetBacklight(short on, int level, int timeout)
         {
-            backlight = new int[] { on, level, timeout };
         }
 
         public void connSetMapInkingRegionOnly(short only)
         {
-            mapInkingRegionOnly = only;
         }
 
         public int connGetDataRangeMinX()

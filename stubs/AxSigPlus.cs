@@ -158,14 +158,18 @@ namespace AxSIGPLUSLib
         }
 
         /// <summary>
-        /// Shows the image file when it exists, and no image for an empty name.
+        /// Shows the image file when it exists, and no image for an empty name; the image it
+        /// replaces is disposed.
         /// </summary>
         public void SetBackground(string file, int option)
         {
+            Image oldImage = BackgroundImage;
             if (file == "")
                 BackgroundImage = null;
             else if (File.Exists(file))
                 BackgroundImage = Image.FromFile(file);
+            if (oldImage != null && oldImage != BackgroundImage)
+                oldImage.Dispose();
             BackgroundImageLayout = ImageLayout.Stretch;
         }
 
